@@ -95,7 +95,13 @@ namespace DrawingItemGraphics
 
         public DIGraphics()
         {
+            InitializeComponent();
             api = null;
+            pixelmicron = new float[10];
+            overlaypoints = new ArrayList();
+            erasedPoints = new ArrayList();
+            erasedSpots = new ArrayList();
+            moveTimer = new TestTimer();
         }
 
         /// <summary>
@@ -3119,6 +3125,15 @@ namespace DrawingItemGraphics
             lowery = iy2 * scalefactor + offsety;
         }
 
+
+        /// <summary>
+        /// Keeps the host's api and loads the per-objective table from its stage settings file.
+        /// </summary>
+        public void SetAPI(P3api newapi)
+        {
+            api = newapi;
+            LoadPixelToMicronRatios();
+        }
 
         public void SetLastPoint(Point newpoint)
         {

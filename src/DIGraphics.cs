@@ -2918,11 +2918,11 @@ namespace DrawingItemGraphics
                     di = api.captureGroup.FindDrawingItemNearPoint(i, apx);
                     int totalItemsSelected = api.captureGroup.TotalItemsSelected(i);
 
-                    // With no item found, ii is left from the earlier scan, so it can be 0 or past
-                    // the end.
+                    // With no item found, ii is -1: the group's selected items.
                     if(di != null || totalItemsSelected > 0)
                     {
                         temp = null;
+                        ii = -1;
                         if(di != null)
                         {
                             for(ii = 0; ii < api.captureGroup.NumberItems(i); ++ii)
@@ -3105,18 +3105,18 @@ namespace DrawingItemGraphics
             // Then bring them back into the PictureBox coordinate system and set them for the caller.
 
             double num = di.Primitive.StartBoundary.X * pixelmicrons;
-            int ix1 = (int)(num - offsetx);
+            int ix1 = (int)(num - offsetx * pixelmicrons);
 
             num = di.Primitive.StartBoundary.Y * pixelmicrons;
-            int iy1 = (int)(num - offsety);
+            int iy1 = (int)(num - offsety * pixelmicrons);
 
             num = di.Primitive.EndBoundary.X * pixelmicrons;
             num = Math.Ceiling(num);
-            int ix2 = (int)(num - offsetx);
+            int ix2 = (int)(num - offsetx * pixelmicrons);
 
             num = di.Primitive.EndBoundary.Y * pixelmicrons;
             num = Math.Ceiling(num);
-            int iy2 = (int)(num - offsety);
+            int iy2 = (int)(num - offsety * pixelmicrons);
 
             upperx = ix1 * scalefactor + offsetx;
             uppery = iy1 * scalefactor + offsety;

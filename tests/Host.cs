@@ -1,3 +1,4 @@
+using System;
 using System.Drawing;
 using System.Windows.Forms;
 using CommonTypesParms;
@@ -58,6 +59,31 @@ namespace DrawingItemGraphics.Tests
         public Color At(int x, int y)
         {
             return picture.GetPixel(x, y);
+        }
+
+        // How many pixels of the area have colour c.
+        public int Count(Color c, int left, int top, int width, int height)
+        {
+            int n = 0;
+            for(int x = left; x < left + width; x++)
+                for(int y = top; y < top + height; y++)
+                    if(picture.GetPixel(x, y).ToArgb() == c.ToArgb())
+                        n++;
+            return n;
+        }
+
+        // Whether the area looks as what draw draws on a picture of the same colour c.
+        public bool Shows(Color c, Rectangle area, Action<Graphics> draw)
+        {
+            Bitmap expected = new Bitmap(Width, Height);
+            Graphics e = Graphics.FromImage(expected);
+            e.Clear(c);
+            draw(e);
+            for(int x = area.Left; x < area.Right; x++)
+                for(int y = area.Top; y < area.Bottom; y++)
+                    if(picture.GetPixel(x, y) != expected.GetPixel(x, y))
+                        return false;
+            return true;
         }
 
         public static Point[] Square(int left, int top, int side)

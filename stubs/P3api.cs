@@ -112,12 +112,9 @@ namespace P3API
 
         public void MoveItemsToGroup(int newgroup, int group, int index)
         {
-            foreach(DrawingItem item in captureGroup.ItemsOf(group, index))
-            {
-                foreach(ArrayList items in captureGroup.groups)
-                    items.Remove(item);
-                captureGroup.groups[newgroup].Add(item);
-            }
+            ArrayList moved = captureGroup.ItemsOf(group, index);
+            captureGroup.DeleteItemsInGroup(group, index);
+            captureGroup.groups[newgroup].AddRange(moved);
         }
 
         /// <summary>

@@ -152,7 +152,9 @@ namespace Example
                     view.DeselectAndSelectItems(g, group, index, 1, view.Width, view.Height, ctrl);
                 }
             }
-            view.Invalidate();
+            // The ruler's line and distance stay drawn until the next repaint.
+            if(tool != drawingTool.dtRuler)
+                view.Invalidate();
         }
 
         // The group and index of the item under a picture point; the active group and -1 when none.

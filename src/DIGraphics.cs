@@ -523,6 +523,9 @@ namespace DrawingItemGraphics
                 else if(staticImage == false)
                     g.DrawLine( myLaserPenOFF, Convert.ToInt32(startPoint.X*scalex+startx), Convert.ToInt32(startPoint.Y*scaley+starty), Convert.ToInt32(p2.X*scalex+startx), Convert.ToInt32(p2.Y*scaley+starty) );
             }
+            myLaserPenON.Dispose();
+            myLaserPenOFF.Dispose();
+            penWhite.Dispose();
         }
 
         void DrawLaserSpots(Graphics g, ArrayList lpoints, Color laserSpotColor, bool cgFillSpot)
@@ -1064,6 +1067,7 @@ namespace DrawingItemGraphics
             {
                 string errorstr = api.GetMessage(msgID.MSG_IO_EXCPT_STG_TRANS);
                 MessageBox.Show(string.Format(errorstr, exc.Message));
+                return;
             }
             /////////////////////////////////////////////////////////////////////
             microscopeCenterX = microscopeStageXPosition;
@@ -1442,7 +1446,10 @@ namespace DrawingItemGraphics
             float rulerscale;
             if(staticImage)
             {
-                rulerscale = imagescale;
+                if(imagescale == 0)
+                    return;
+
+                rulerscale = 1 / imagescale;
             }
             else
             {
@@ -1451,7 +1458,7 @@ namespace DrawingItemGraphics
 
 
             int scale=2;
-            int dpi = 1;
+            float dpi = 1;
 
             //Calc scale factor
             for(i=0; i<4; i++)
@@ -1459,10 +1466,10 @@ namespace DrawingItemGraphics
                 if(rulerscale * Math.Pow(10, i) > recwidth)
                     break;
             }
-            // If even 1 micron is wider than the box, i becomes -1 and dpi becomes 0.1 truncated
-            // to 0.
+            // If even 1 micron is wider than the box, i becomes -1 and the ticks are tenths of a
+            // micron.
             i--;
-            dpi = (int)Math.Pow(10, i);
+            dpi = (float)Math.Pow(10, i);
             scale = (int)(rulerscale * dpi);
 
             //Limit to half the width, recale
@@ -1590,6 +1597,8 @@ namespace DrawingItemGraphics
             g.DrawLine(rulerPen,lastPoint.X/zoomfactor,lastPoint.Y/zoomfactor,(ex + variableMod)/zoomfactor,ey/zoomfactor);
             g.DrawLine(rulerPen2,lastPoint.X/zoomfactor,(lastPoint.Y + 1)/zoomfactor,(ex + variableMod)/zoomfactor,(ey + 1)/zoomfactor);
             g.DrawLine(rulerPen,lastPoint.X/zoomfactor,(lastPoint.Y + 2)/zoomfactor,(ex + variableMod)/zoomfactor,(ey + 2)/zoomfactor);
+            rulerPen.Dispose();
+            rulerPen2.Dispose();
 
             // The distance runs from startPoint, while the line is drawn from lastPoint.
             float deltax = (startPoint.X - ex)/zoomfactor;
@@ -1622,12 +1631,17 @@ namespace DrawingItemGraphics
                         ey = 15;
 
                     //Highlight clicked area
-                    g.FillRectangle( new SolidBrush( Color.White ) , 15+ex/zoomfactor, ey/zoomfactor - 15, 80, 30);
+                    SolidBrush whiteBrush = new SolidBrush( Color.White );
+                    g.FillRectangle( whiteBrush , 15+ex/zoomfactor, ey/zoomfactor - 15, 80, 30);
 
                     //Print the result on edge of window
                     Font textFont = new Font("Arial",(float)10,FontStyle.Regular);
-                    g.DrawString( distanceInMicrons.ToString(),textFont,new SolidBrush(Color.Blue),25 + ex/zoomfactor,ey/zoomfactor - 15);
-                    g.DrawString("microns",textFont,new SolidBrush(Color.Blue),25 + ex/zoomfactor,ey/zoomfactor);    
+                    SolidBrush blueBrush = new SolidBrush(Color.Blue);
+                    g.DrawString( distanceInMicrons.ToString(),textFont,blueBrush,25 + ex/zoomfactor,ey/zoomfactor - 15);
+                    g.DrawString("microns",textFont,blueBrush,25 + ex/zoomfactor,ey/zoomfactor);    
+                    whiteBrush.Dispose();
+                    blueBrush.Dispose();
+                    textFont.Dispose();
                 }
             }
         }
@@ -1813,6 +1827,7 @@ namespace DrawingItemGraphics
                         }
                     }
                 }
+                solidbrushb.Dispose();
             }
 
             if(scaleEnabled == true)
@@ -1943,6 +1958,7 @@ namespace DrawingItemGraphics
                     }
 
                 }
+                solidbrushb.Dispose();
             }
 
 

@@ -1,4 +1,5 @@
 using System.Drawing;
+using System.Threading;
 using Xunit;
 
 namespace DrawingItemGraphics.Tests
@@ -44,6 +45,32 @@ namespace DrawingItemGraphics.Tests
             Assert.Equal(Color.Red.ToArgb(), host.At(20, top + 12).ToArgb());
             Assert.Equal(Color.Red.ToArgb(), host.At(70, top + 5).ToArgb());
             Assert.NotEqual(Color.Red.ToArgb(), host.At(70, top + 12).ToArgb());
+
+            // A static image of 0.5 microns a pixel is 2 pixels a micron: ticks 10 microns apart.
+            host = new Host();
+            host.control.staticImage = true;
+            host.control.imagescale = 0.5f;
+            host.control.DrawScale(host.g);
+            Assert.Equal(Color.Red.ToArgb(), host.At(40, top + 5).ToArgb());
+        }
+
+        [Fact]
+        public void DrawScaleEndsWhereOneMicronIsWiderThanTheBox()
+        {
+            Host live = new Host();
+            live.api.hardware.PixelsPerMicron = 200;
+            Host image = new Host();
+            image.control.staticImage = true;
+            image.control.imagescale = 0;
+            foreach(Host host in new Host[] { live, image })
+            {
+                Thread draw = new Thread(delegate() { host.control.DrawScale(host.g); });
+                draw.IsBackground = true;
+                draw.Start();
+                Assert.True(draw.Join(5000));
+            }
+            // Tenths of a micron, 20 pixels apart.
+            Assert.Equal(Color.Red.ToArgb(), live.At(40, Host.Height - 75 + 5).ToArgb());
         }
 
         [Fact]

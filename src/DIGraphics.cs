@@ -1579,6 +1579,10 @@ namespace DrawingItemGraphics
 
 			g.DrawString(rulerScaleInMicrons11, textFont, solidBrush1, 
                 rulerPositionX, rulerPositionY + 5);
+            rulerPen.Dispose();
+            pmyPen.Dispose();
+            textFont.Dispose();
+            solidBrush1.Dispose();
         }
 
         public void DrawRuler(Graphics g, int ex, int ey, bool mouseup, bool erase, int picWidth, float zoomfactor)
